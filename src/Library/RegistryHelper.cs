@@ -8,6 +8,7 @@ using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Zenleren.BraraRio.Installer.Library.Properties;
 using Zenleren.BraraRio.Installer.Library.Support;
 using Microsoft.Win32;
 

@@ -634,6 +634,7 @@ namespace Zenleren.BraraRio.Installer.Library.Commands
                                 detailedMessage.Append(", no response from mcinst");
                             }
                             base.configuration.MixPanel.PostInstallationInterrupted(interruptionReason, "stub_installation_progress", finalExitCode.ToString(),messageBuilder1.ToString(), detailedMessage.ToString(), componentName, componentVersion, componentExistingVersion, toolName);
+                            PostDataToSentry(toolName);
                         }
                     }                                      
                 }

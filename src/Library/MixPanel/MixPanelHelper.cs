@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Collections.Generic;
+using Zenleren.BraraRio.Installer.Library.Properties;
 using Zenleren.BraraRio.Installer.Library.Support;
 using System.Reflection;
 using System.Web.Script.Serialization;

@@ -1,0 +1,16 @@
+using System.Collections.Specialized;
+using Xunit;
+
+namespace Zenleren.BraraRio.Installer.Library.Tests
+{
+    public class RegistryTests
+    {
+        [Fact]
+        public void WrittenParamsAreReadBack()
+        {
+            RegistryHelper.WriteConfigurationParamsIntoTheRegistry(new NameValueCollection { { "affiliate_id", "77" }, { "distinct_id", "INST:1" } });
+            Assert.Equal("77", RegistryHelper.GetInstance().GetRegValue(@"SOFTWARE\ZenleRen\BraraRio\Params", "AffId"));
+            Assert.Equal("INST:1", RegistryHelper.GetInstance().GetInstallId());
+        }
+    }
+}
