@@ -8,9 +8,11 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         [Fact]
         public void WrittenParamsAreReadBack()
         {
+            StandIns.SeedMachine();
             RegistryHelper.WriteConfigurationParamsIntoTheRegistry(new NameValueCollection { { "affiliate_id", "77" }, { "distinct_id", "INST:1" } });
             Assert.Equal("77", RegistryHelper.GetInstance().GetRegValue(@"SOFTWARE\ZenleRen\BraraRio\Params", "AffId"));
             Assert.Equal("INST:1", RegistryHelper.GetInstance().GetInstallId());
+            Assert.EndsWith("McInst", RegistryHelper.GetInstance().GetZenleRenInstallationPath());
         }
     }
 }

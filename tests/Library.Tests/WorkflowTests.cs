@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Zenleren.BraraRio.Installer.Library.Core;
+using Zenleren.BraraRio.Installer.Library.Support.XMLCabHelpers;
+
+namespace Zenleren.BraraRio.Installer.Library.Tests
+{
+    public class WorkflowTests
+    {
+        private static InstallerAPI Download(RaisedEventsHolder holder)
+        {
+            StandIns.UseServer();
+            InstallerAPI installerApi = StandIns.NewInstaller(new NameValueCollection { { "affiliate_id", "555" } });
+            holder.Raised = new RaisedEvents(installerApi);
+            installerApi.CheckConfiguration();
+            installerApi.DownloadAndInstallDependencies();
+            Assert.True(holder.Raised.Wait());
+            return installerApi;
+        }
+
+        [Fact]
+        public void DownloadFetchesTheCabsAndExtractsAllButThePartnerCabs()
+        {
+            RaisedEventsHolder holder = new RaisedEventsHolder();
+            InstallerAPI installerApi = Download(holder);
+
+            Assert.Equal("download completed", holder.Raised.Seen.Last());
+            Assert.Contains("progress 100", holder.Raised.Seen);
+            string work = installerApi.GetWorkingDirectory();
+            Assert.True(File.Exists(Path.Combine(work, "collectives", "updmgr", "install.ini")));
+            Assert.True(File.Exists(Path.Combine(work, "apps", "BRR", "mtkli_mmi.inf")));
+            Assert.True(File.Exists(Path.Combine(work, "vs2013redist.cab")));
+            Assert.False(File.Exists(Path.Combine(work, "apps", "BRR", "vs2013redist.inf")));
+        }
+
+        [Fact]
+        public void InstallationRunsEveryStepThroughTheEngineAndFinishPostsItsEvent()
+        {
+            StandIns.SeedMachine();
+            RaisedEventsHolder holder = new RaisedEventsHolder();
+            InstallerAPI installerApi = Download(holder);
+
+            installerApi.StartInstallation();
+            Assert.True(holder.Raised.Wait());
+            installerApi.Finish();
+
+            Assert.Equal(new[] { "step CollectivesInstallation", "step DependenciesInstallation", "step ProductInstallation", "step CreateSnapshot", "step PostInstall", "installation completed" },
+                holder.Raised.Seen.SkipWhile(raised => raised != "step CollectivesInstallation"));
+            string[] record = File.ReadAllLines(StandIns.Record);
+            Assert.Equal(new[] { "installed updmgr.inf", "installed vs2013redist.inf", "installed mtkli_mmi.inf" }, record.Where(line => line.StartsWith("installed")));
+            Assert.True(File.Exists(Path.Combine(installerApi.GetWorkingDirectory(), "installsnapshot.cpy")));
+            Assert.Equal("555", RegistryHelper.GetInstance().GetRegValue(@"SOFTWARE\ZenleRen\BraraRio\Params", "AffId"));
+            Assert.Null(RegistryHelper.GetInstance().GetRegValue(@"SOFTWARE\ZenleRen\McInst\Logs", "Enabled"));
+            string log = File.ReadAllText(Path.Combine(Path.GetTempPath(), "BraraRioInstaller.log"));
+            Assert.Contains("\"app_version\":\"3.1.0.0\"", log.Split('\n').Last(line => line.Contains("\"event\": \"Installer launched BraraRio application\"")));
+        }
+
+        [Fact]
+        public void AFailedVerificationRevertsTheInstallation()
+        {
+            StandIns.SeedMachine(withVerifier: false);
+            RaisedEventsHolder holder = new RaisedEventsHolder();
+            InstallerAPI installerApi = Download(holder);
+
+            installerApi.StartInstallation();
+            Assert.True(holder.Raised.Wait());
+
+            Assert.Equal("error " + InstallerError.ErrorOnInstallation, holder.Raised.Seen.Last());
+            Assert.Contains("uninstalled vs2013redist.inf", File.ReadAllLines(StandIns.Record));
+            Assert.DoesNotContain("step CreateSnapshot", holder.Raised.Seen);
+        }
+
+        [Fact]
+        public void AnEngineFailureRaisesTheInstallationErrorAndReportsToSentry()
+        {
+            StandIns.SeedMachine();
+            RaisedEventsHolder holder = new RaisedEventsHolder();
+            InstallerAPI installerApi = Download(holder);
+            File.Delete(Path.Combine(installerApi.GetWorkingDirectory(), "apps", "BRR", "mtkli_mmi.inf"));
+            int reports = Directory.Exists(StandIns.Reports) ? Directory.GetFiles(StandIns.Reports).Length : 0;
+
+            installerApi.StartInstallation();
+            Assert.True(holder.Raised.Wait());
+
+            Assert.Equal("error " + InstallerError.ErrorOnInstallation, holder.Raised.Seen.Last());
+            Assert.Contains("failed mtkli_mmi.inf", File.ReadAllLines(StandIns.Record));
+            string report = File.ReadAllText(Path.Combine(StandIns.Reports, reports + ".json"));
+            Assert.Contains("\"message\":\"McInst Installer Error\"", report);
+            Assert.Contains("\"culprit\":\"McInst Installer Returned Failure\"", report);
+        }
+
+        [Fact]
+        public void AFailingCabIsRetriedThenRaisesTheDownloadError()
+        {
+            StandIns.UseServer();
+            InstallerAPI installerApi = StandIns.NewInstaller();
+            RaisedEvents raised = new RaisedEvents(installerApi);
+
+            installerApi.DownloadDependencies(new List<CabComponent> { new CabComponent { name = "missing", url = Properties.Settings.Default.ConfigurationServiceUrl.Replace("catalog", "cabs/BRR/core/missing.cab") } });
+            Assert.True(raised.Wait());
+
+            Assert.Equal(new[] { "step DownloadRetry", "step DownloadRetry", "step DownloadRetry", "error " + InstallerError.ErrorOnDownload }, raised.Seen);
+        }
+
+        [Fact]
+        public void CancelStopsTheDownload()
+        {
+            StandIns.UseServer("--chunk-delay 1");
+            InstallerAPI installerApi = StandIns.NewInstaller();
+            RaisedEvents raised = new RaisedEvents(installerApi);
+            installerApi.CheckConfiguration();
+            installerApi.DownloadAndInstallDependencies();
+
+            installerApi.Cancel();
+
+            Assert.False(raised.Wait(4000));
+            Assert.Equal(WorkFlowStep.Cancelled, installerApi.GetCurrentStep());
+            Assert.DoesNotContain("progress 100", raised.Seen);
+        }
+
+        private class RaisedEventsHolder
+        {
+            public RaisedEvents Raised;
+        }
+    }
+}
