@@ -7,6 +7,7 @@ GET  /catalog?product=P&...          the catalog XML for product P, built from p
 GET  /cabs/P/SECTION/NAME.cab        that folder packed on request with gcab, keeping its folders (404 when missing).
 POST anything else                   an error report, kept as reports/N.json.
 Usage: server.py [--port N] [--data DIR] [--reports DIR] [--chunk-delay SECONDS]
+(--chunk-delay: a slow network, waiting that long before each KB of a response).
 It prints "listening on PORT" once it serves.
 """
 import argparse, os, subprocess, tempfile, time
@@ -26,9 +27,9 @@ class Handler(BaseHTTPRequestHandler):
         delay = self.server.options.chunk_delay
         step = 1024 if delay else max(len(body), 1)
         for start in range(0, len(body), step):
+            time.sleep(delay)
             self.wfile.write(body[start:start + step])
             self.wfile.flush()
-            time.sleep(delay)
 
     def do_GET(self):
         url = urlparse(self.path)

@@ -7,6 +7,7 @@ using Zenleren.BraraRio.Installer.Library.Properties;
 
 namespace Zenleren.BraraRio.Installer.Library.Tests
 {
+    [Collection("StandIns")]
     public class ConfigurationTests
     {
         [Fact]

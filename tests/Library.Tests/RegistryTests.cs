@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Zenleren.BraraRio.Installer.Library.Tests
 {
+    [Collection("StandIns")]
     public class RegistryTests
     {
         [Fact]

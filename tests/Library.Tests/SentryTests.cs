@@ -5,6 +5,7 @@ using Zenleren.BraraRio.Installer.Library.Sentry;
 
 namespace Zenleren.BraraRio.Installer.Library.Tests
 {
+    [Collection("StandIns")]
     public class SentryTests
     {
         [Fact]

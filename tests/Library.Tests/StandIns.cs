@@ -22,6 +22,7 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         public static readonly string Record = Path.Combine(Run, "record.txt");
         public static readonly string Reports = Path.Combine(Run, "reports");
         private static readonly Dictionary<string, string> servers = new Dictionary<string, string>();
+        private static readonly List<Process> serverProcesses = new List<Process>();
 
         static StandIns()
         {
@@ -40,11 +41,16 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
                     UseShellExecute = false,
                     RedirectStandardOutput = true
                 });
-                AppDomain.CurrentDomain.ProcessExit += (sender, e) => server.Kill();
+                serverProcesses.Add(server);
                 servers[arguments] = "http://127.0.0.1:" + server.StandardOutput.ReadLine().Split(' ')[2];
             }
             Settings.Default["ConfigurationServiceUrl"] = servers[arguments] + "/catalog";
             Settings.Default["ErrorReportUrl"] = servers[arguments] + "/api/store/";
+        }
+
+        public static void StopServers()
+        {
+            serverProcesses.ForEach(server => server.Kill());
         }
 
         /// <summary>Seeds the registry with installed engine, update manager and product folders.</summary>
@@ -85,6 +91,19 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         private static string FindRoot(string folder)
         {
             return File.Exists(Path.Combine(folder, "Installer.sln")) ? folder : FindRoot(Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar)));
+        }
+    }
+
+    /// <summary>All test classes share the stand-ins, so they run one at a time, and the servers stop after them.</summary>
+    [CollectionDefinition("StandIns")]
+    public class StandInsCollection : ICollectionFixture<StandInsCollection.Servers>
+    {
+        public class Servers : IDisposable
+        {
+            public void Dispose()
+            {
+                StandIns.StopServers();
+            }
         }
     }
 

@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using Zenleren.BraraRio.Installer.Library.Core;
 using Zenleren.BraraRio.Installer.Library.Support.XMLCabHelpers;
 
 namespace Zenleren.BraraRio.Installer.Library.Tests
 {
+    [Collection("StandIns")]
     public class WorkflowTests
     {
         private static InstallerAPI Download(RaisedEventsHolder holder)
@@ -113,12 +115,13 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
             RaisedEvents raised = new RaisedEvents(installerApi);
             installerApi.CheckConfiguration();
             installerApi.DownloadAndInstallDependencies();
+            Thread.Sleep(500);
 
             installerApi.Cancel();
 
             Assert.False(raised.Wait(4000));
             Assert.Equal(WorkFlowStep.Cancelled, installerApi.GetCurrentStep());
-            Assert.DoesNotContain("progress 100", raised.Seen);
+            Assert.Empty(raised.Seen);
         }
 
         private class RaisedEventsHolder
