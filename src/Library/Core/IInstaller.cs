@@ -1,15 +1,10 @@
 namespace Zenleren.BraraRio.Installer.Library.Core
 {
     /// <summary>
-    /// The installer's workflow, as the program drives it.
+    /// The installer's API, as InstallerAPI implements it. Nothing calls through this type, so it
+    /// names no members.
     /// </summary>
     public interface IInstaller
     {
-        void CheckConfiguration();
-        void DownloadAndInstallDependencies(bool automaticInstallation = false);
-        void StartInstallation();
-        void Cancel();
-        void Finish();
-        string GetWorkingDirectory();
     }
 }
