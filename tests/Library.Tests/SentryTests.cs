@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 using Zenleren.BraraRio.Installer.Library.Sentry;
 
@@ -21,11 +20,11 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
             {
                 sentryEvent = new SentryEvent(ex);
             }
-            int reports = Directory.Exists(StandIns.Reports) ? Directory.GetFiles(StandIns.Reports).Length : 0;
+            string reportPath = StandIns.NextReportPath();
 
             new SentryLogger().Capture(sentryEvent);
 
-            string report = File.ReadAllText(Path.Combine(StandIns.Reports, reports + ".json"));
+            string report = File.ReadAllText(reportPath);
             Assert.Contains("\"level\":\"error\"", report);
             Assert.Contains("\"message\":\"product inf missing\"", report);
             Assert.Contains("\"type\":\"Zenleren.BraraRio.Installer.Library.Sentry.MTKInstallationError\"", report);

@@ -48,6 +48,12 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
             Settings.Default["ErrorReportUrl"] = servers[arguments] + "/api/store/";
         }
 
+        /// <summary>Where the server will keep the next error report it receives.</summary>
+        public static string NextReportPath()
+        {
+            return Path.Combine(Reports, (Directory.Exists(Reports) ? Directory.GetFiles(Reports).Length : 0) + ".json");
+        }
+
         public static void StopServers()
         {
             serverProcesses.ForEach(server => server.Kill());

@@ -12,25 +12,25 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
     [Collection("StandIns")]
     public class WorkflowTests
     {
-        private static InstallerAPI Download(RaisedEventsHolder holder)
+        private static InstallerAPI Download(out RaisedEvents raised)
         {
             StandIns.UseServer();
             InstallerAPI installerApi = StandIns.NewInstaller(new NameValueCollection { { "affiliate_id", "555" } });
-            holder.Raised = new RaisedEvents(installerApi);
+            raised = new RaisedEvents(installerApi);
             installerApi.CheckConfiguration();
             installerApi.DownloadAndInstallDependencies();
-            Assert.True(holder.Raised.Wait());
+            Assert.True(raised.Wait());
             return installerApi;
         }
 
         [Fact]
         public void DownloadFetchesTheCabsAndExtractsAllButThePartnerCabs()
         {
-            RaisedEventsHolder holder = new RaisedEventsHolder();
-            InstallerAPI installerApi = Download(holder);
+            RaisedEvents raised;
+            InstallerAPI installerApi = Download(out raised);
 
-            Assert.Equal("download completed", holder.Raised.Seen.Last());
-            Assert.Contains("progress 100", holder.Raised.Seen);
+            Assert.Equal("download completed", raised.Seen.Last());
+            Assert.Contains("progress 100", raised.Seen);
             string work = installerApi.GetWorkingDirectory();
             Assert.True(File.Exists(Path.Combine(work, "collectives", "updmgr", "install.ini")));
             Assert.True(File.Exists(Path.Combine(work, "apps", "BRR", "mtkli_mmi.inf")));
@@ -42,15 +42,15 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         public void InstallationRunsEveryStepThroughTheEngineAndFinishPostsItsEvent()
         {
             StandIns.SeedMachine();
-            RaisedEventsHolder holder = new RaisedEventsHolder();
-            InstallerAPI installerApi = Download(holder);
+            RaisedEvents raised;
+            InstallerAPI installerApi = Download(out raised);
 
             installerApi.StartInstallation();
-            Assert.True(holder.Raised.Wait());
+            Assert.True(raised.Wait());
             installerApi.Finish();
 
             Assert.Equal(new[] { "step CollectivesInstallation", "step DependenciesInstallation", "step ProductInstallation", "step CreateSnapshot", "step PostInstall", "installation completed" },
-                holder.Raised.Seen.SkipWhile(raised => raised != "step CollectivesInstallation"));
+                raised.Seen.SkipWhile(seen => seen != "step CollectivesInstallation"));
             string[] record = File.ReadAllLines(StandIns.Record);
             Assert.Equal(new[] { "installed updmgr.inf", "installed vs2013redist.inf", "installed mtkli_mmi.inf" }, record.Where(line => line.StartsWith("installed")));
             Assert.True(File.Exists(Path.Combine(installerApi.GetWorkingDirectory(), "installsnapshot.cpy")));
@@ -64,32 +64,32 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         public void AFailedVerificationRevertsTheInstallation()
         {
             StandIns.SeedMachine(withVerifier: false);
-            RaisedEventsHolder holder = new RaisedEventsHolder();
-            InstallerAPI installerApi = Download(holder);
+            RaisedEvents raised;
+            InstallerAPI installerApi = Download(out raised);
 
             installerApi.StartInstallation();
-            Assert.True(holder.Raised.Wait());
+            Assert.True(raised.Wait());
 
-            Assert.Equal("error " + InstallerError.ErrorOnInstallation, holder.Raised.Seen.Last());
+            Assert.Equal("error " + InstallerError.ErrorOnInstallation, raised.Seen.Last());
             Assert.Contains("uninstalled vs2013redist.inf", File.ReadAllLines(StandIns.Record));
-            Assert.DoesNotContain("step CreateSnapshot", holder.Raised.Seen);
+            Assert.DoesNotContain("step CreateSnapshot", raised.Seen);
         }
 
         [Fact]
         public void AnEngineFailureRaisesTheInstallationErrorAndReportsToSentry()
         {
             StandIns.SeedMachine();
-            RaisedEventsHolder holder = new RaisedEventsHolder();
-            InstallerAPI installerApi = Download(holder);
+            RaisedEvents raised;
+            InstallerAPI installerApi = Download(out raised);
             File.Delete(Path.Combine(installerApi.GetWorkingDirectory(), "apps", "BRR", "mtkli_mmi.inf"));
-            int reports = Directory.Exists(StandIns.Reports) ? Directory.GetFiles(StandIns.Reports).Length : 0;
+            string reportPath = StandIns.NextReportPath();
 
             installerApi.StartInstallation();
-            Assert.True(holder.Raised.Wait());
+            Assert.True(raised.Wait());
 
-            Assert.Equal("error " + InstallerError.ErrorOnInstallation, holder.Raised.Seen.Last());
+            Assert.Equal("error " + InstallerError.ErrorOnInstallation, raised.Seen.Last());
             Assert.Contains("failed mtkli_mmi.inf", File.ReadAllLines(StandIns.Record));
-            string report = File.ReadAllText(Path.Combine(StandIns.Reports, reports + ".json"));
+            string report = File.ReadAllText(reportPath);
             Assert.Contains("\"message\":\"McInst Installer Error\"", report);
             Assert.Contains("\"culprit\":\"McInst Installer Returned Failure\"", report);
         }
@@ -122,11 +122,6 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
             Assert.False(raised.Wait(4000));
             Assert.Equal(WorkFlowStep.Cancelled, installerApi.GetCurrentStep());
             Assert.Empty(raised.Seen);
-        }
-
-        private class RaisedEventsHolder
-        {
-            public RaisedEvents Raised;
         }
     }
 }
