@@ -9,7 +9,7 @@ set -e
 cd "$(dirname "$0")/.."
 dotnet build example/InstallerExample -nologo -v q
 run=$(mktemp -d)
-export TMPDIR=$run REGISTRY_STUB_ROOT=$run/registry STUB_RECORD=$run/record.txt MONO_IOMAP=all
+export TMPDIR=$run REGISTRY_STUB_ROOT=$run/registry STUB_RECORD=$run/record.txt
 export PATH="$PWD/stubs/hosts:$PATH"
 machine=$run/machine
 mkdir -p "$machine/McInst" "$machine/UPDMGR" "$machine/BraraRio" "$run/empty"
