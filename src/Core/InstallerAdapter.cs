@@ -58,9 +58,7 @@ namespace Zenleren.BraraRio.Installer.Core
         public static void DownloadAndInstallDependencies(bool automaticInstallation = false)
         {
             logger.Info("InstallerAdapter::DownloadDependencies");
-            // The automaticInstallation argument is not forwarded; false is always passed to the
-            // API here.
-            installerApi.DownloadAndInstallDependencies(false);
+            installerApi.DownloadAndInstallDependencies(automaticInstallation);
             // CurrentUIStep is set after the call returns, so a completion event raised
             // synchronously inside the call would be overwritten by Download.
             CurrentUIStep = WorkFlowStep.Download;

@@ -16,15 +16,14 @@ namespace Zenleren.BraraRio.Installer.Library
     public class InstallerAPI : IInstaller
     {
         /// <summary>
-        /// The logger and manager are static, so every InstallerAPI instance shares them, and
-        /// constructing a second instance replaces the manager used by the first.
+        /// Logger object.
         /// </summary>
-        private static Logger _logger;
+        private Logger _logger;
 
         /// <summary>
         /// InstallerManager object..
         /// </summary>
-        private static InstallerManager _manager;
+        private InstallerManager _manager;
 
         /// <summary>
         /// Event for the StepChanged event.
@@ -86,8 +85,6 @@ namespace Zenleren.BraraRio.Installer.Library
         /// <param name="configMode">Configuration options to build the CIForIS URL</param>
         public InstallerAPI(NameValueCollection installerProperies, InstallerConfigurationMode configMode, string configFile = null)
         {
-            // Constructing a new instance rebinds the shared manager to this instance, so events
-            // from then on go to this instance's subscribers only.
             _logger = Logger.GetInstance();
             _logger.Info("---InstallerAPI Constructor---");
             _manager = new InstallerManager(this, installerProperies, configMode, configFile);
@@ -147,9 +144,7 @@ namespace Zenleren.BraraRio.Installer.Library
         public void StartInstallation(IList<CabComponent> cabList)
         {
             _logger.Info("InstallerAPI::Install");
-            // The cab list argument is not passed on; this behaves like the parameterless
-            // overload.
-            _manager.StartInstallation();
+            _manager.StartInstallation(cabList);
         }
 
         /// <summary>

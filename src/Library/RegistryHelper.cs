@@ -237,8 +237,8 @@ namespace Zenleren.BraraRio.Installer.Library
                 {
                     case REG_NONE:
                     case REG_BINARY:
-                        // The whole buffer is returned, not only the first cbData bytes, so the
-                        // array is at least 65000 bytes long.
+                        // Only the first cbData bytes, the ones read, are returned.
+                        Array.Resize(ref lpData, cbData);
                         return lpData;
 
                     case REG_DWORD:
@@ -269,7 +269,7 @@ namespace Zenleren.BraraRio.Installer.Library
                     case REG_EXPAND_SZ:
 
                         // We are dealing with UTF-16 strings here, not simple char * c-style strings
-                        return Environment.ExpandEnvironmentVariables(Encoding.Unicode.GetString(lpData, 0, cbData));
+                        return Environment.ExpandEnvironmentVariables(Encoding.Unicode.GetString(lpData, 0, cbData - 2));
 
                     case REG_MULTI_SZ:
 
@@ -392,6 +392,7 @@ namespace Zenleren.BraraRio.Installer.Library
                     // The value type is passed through from the caller unchanged, so it must match
                     // the encoding chosen in the switch above.
                     err = RegSetValueEx(lhwnd, valName, 0, type, data, len);
+                    Marshal.FreeHGlobal(data);
 
                     if (err != 0)
                     {
@@ -409,8 +410,8 @@ namespace Zenleren.BraraRio.Installer.Library
             }
             catch (Exception ex)
             {
-                // An exception is logged, but the method still falls through to return true.
                 _logger.Error("ERROR setting reg:" + ex.Message);
+                return false;
             }
             finally
             {
@@ -419,8 +420,8 @@ namespace Zenleren.BraraRio.Installer.Library
                     RegCloseKey(lhwnd);
                 }
             }
-            // true is reached only after a successful write or after a caught exception; open and
-            // write failures return false earlier.
+            // true is reached only after a successful write; open and write failures and exceptions
+            // return false earlier.
             return true;
         }
 
@@ -503,6 +504,7 @@ namespace Zenleren.BraraRio.Installer.Library
                 if (retCode == 0)
                 {
                     retCode = RegDeleteKey(regKeyValue, keyName);
+                    RegCloseKey(regKeyValue);
                     if (retCode == 0)
                     {
                         result = true;
@@ -997,6 +999,7 @@ namespace Zenleren.BraraRio.Installer.Library
                         }
                     }
 
+                    regKey.Close();
                     // true is set only after every pair was written; an exception part-way through
                     // leaves the earlier writes in place and returns false.
                     result = true;
@@ -1036,6 +1039,7 @@ namespace Zenleren.BraraRio.Installer.Library
                         // DeleteValue throws when the value is missing; that case, like every
                         // other error, is silently ignored.
                         regKey.DeleteValue(keyName);
+                        regKey.Close();
                 }
             }
             catch (Exception)
@@ -1089,6 +1093,7 @@ namespace Zenleren.BraraRio.Installer.Library
                     {
                         regKey.DeleteSubKeyTree(subKey, false);
                     }
+                    regKey.Close();
                 }
             }
             catch (Exception)
@@ -1212,9 +1217,9 @@ namespace Zenleren.BraraRio.Installer.Library
 
             if (!string.IsNullOrEmpty(affId))
             {
-                // The affiliate id is written to the 32-bit view, and GetAffIDFromRegistry below
-                // reads the 64-bit view. The key must already exist.
-                const bool is32Bits = true;
+                // The affiliate id is written to the 64-bit view, which GetAffIDFromRegistry below
+                // reads. The key must already exist.
+                const bool is32Bits = false;
 
                 bool success = SetRegValue(Settings.Default.CspCachePath + Settings.Default.ApplicationID, Settings.Default.AffIDKeyName, affId, RegistryValueKind.String, is32Bits);
                 this._logger.Debug("RegistryHelper::SetAffId -  Result: " + success);

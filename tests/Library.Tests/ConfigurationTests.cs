@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using Xunit;
 using Zenleren.BraraRio.Installer.Library.Core;
 using Zenleren.BraraRio.Installer.Library.Properties;
@@ -51,7 +54,7 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         public void TheConfigFileModeTakesTheParamsFromTheFileAndWritesBackANewDistinctId()
         {
             string configFile = Path.Combine(StandIns.Run, "params.ini");
-            File.WriteAllLines(configFile, new[] { "[params]", "affiliate_id=123", "p=client_x", "[HnC]", "campaign_id=spring" });
+            File.WriteAllLines(configFile, new[] { "[params]", "affiliate_id=123", "p=client_x", "[HnC]", "campaign_id=spring", "_inst_flag_no_app=1", "_inst_flag_redirect_browser=https://example.test/welcome" });
 
             InstallerAPI installerApi = new InstallerAPI(new NameValueCollection(), InstallerConfigurationMode.CONFIGURATION_FILE, configFile);
 
@@ -62,16 +65,21 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
             Assert.False(properties.ContainsKey("HnC"));
             Assert.StartsWith("INST:", (string)properties["distinct_id"]);
             Assert.Contains("distinct_id=" + properties["distinct_id"], File.ReadAllLines(configFile));
+            Assert.Equal(1, RegistryHelper.GetInstance().GetRegValue(@"SOFTWARE\ZenleRen\BraraRio", "NoAppMode"));
+            Assert.Equal("https://example.test/welcome", RegistryHelper.GetInstance().GetRegValue(@"SOFTWARE\ZenleRen\BraraRio", "RedirectBrowser"));
         }
 
         [Fact]
         public void TheManagersAnalyticsEventsAreLoggedAsJson()
         {
-            StandIns.NewInstaller(new NameValueCollection { { "affiliate_id", "4242" } });
+            StandIns.NewInstaller(new NameValueCollection { { "affiliate_id", "4242" }, { "campaign_id", "~~~~~" } });
 
             string log = File.ReadAllText(Path.Combine(Path.GetTempPath(), "BraraRioInstaller.log"));
             Assert.Contains("\"affiliate_id\":\"4242\"", log);
             Assert.Contains(",\"event\": \"Started installer executable\"}", log);
+            // The query's data, decoded as a server decodes a query, is the JSON again.
+            string data = log.Split('\n').Last(line => line.Contains("NotSignedCloudGet requestUri:")).Split(new[] { "?data=" }, StringSplitOptions.None)[1].Trim();
+            Assert.Contains("\"campaign_id\":\"~~~~~\"", Encoding.ASCII.GetString(Convert.FromBase64String(WebUtility.UrlDecode(data))));
         }
 
         [Fact]

@@ -61,9 +61,31 @@ namespace Zenleren.BraraRio.Installer.Library.Tests
         }
 
         [Fact]
-        public void AFailedVerificationRevertsTheInstallation()
+        public void StartInstallationWithAListInstallsThatListAsTheDependencies()
         {
-            StandIns.SeedMachine(withVerifier: false);
+            StandIns.SeedMachine();
+            RaisedEvents raised;
+            InstallerAPI installerApi = Download(out raised);
+
+            installerApi.StartInstallation(new List<CabComponent>());
+            Assert.True(raised.Wait());
+
+            Assert.Equal("installation completed", raised.Seen.Last());
+            Assert.Equal(new[] { "installed updmgr.inf", "installed mtkli_mmi.inf" }, File.ReadAllLines(StandIns.Record).Where(line => line.StartsWith("installed")));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFailedVerificationRevertsTheInstallation(bool verifierCannotStart)
+        {
+            string machine = StandIns.SeedMachine(withVerifier: verifierCannotStart);
+            if (verifierCannotStart)
+            {
+                // A verifier file without the right to run it.
+                File.Delete(Path.Combine(machine, "BraraRio", "verifyinstall.exe"));
+                File.WriteAllText(Path.Combine(machine, "BraraRio", "verifyinstall.exe"), "");
+            }
             RaisedEvents raised;
             InstallerAPI installerApi = Download(out raised);
 

@@ -468,7 +468,7 @@ namespace Zenleren.BraraRio.Installer.Library.Commands
                             break;
                         }
                         logger.Debug("InstallCommand::InstallingDependencies::Finish - Installing Dependency: " + cab.name);
-                        configuration.MixPanel.PostComponentInstallationCompleted("Dependencies " + cab.name);
+                        configuration.MixPanel.PostComponentInstallationCompleted("Dependencies - " + cab.name);
                     }
                     else
                     {
@@ -795,8 +795,8 @@ namespace Zenleren.BraraRio.Installer.Library.Commands
 
         /// <summary>
         /// failureCode tells the failure apart: -1 means the verifier executable was not found, -2
-        /// means it did not finish within the timeout, and any other value is the verifier's own
-        /// exit code.
+        /// means it did not start or did not finish within the timeout, and any other value is the
+        /// verifier's own exit code.
         /// </summary>
         private bool VerifyInstallation(ref int failureCode)
         {
@@ -808,25 +808,32 @@ namespace Zenleren.BraraRio.Installer.Library.Commands
             string defaultVerificationCommandPath = Path.Combine(installationPath, VERIFY_INSTALLER_COMMAND_NAME);
             failureCode = -1;
             logger.Info("InstallCommand::VerifyInstallation - Verifying installation.");
-            if (File.Exists(defaultVerificationCommandPath))
+            try
             {
-                failureCode = -2;
-                int exitCode = 0;
-                string executableArguments = "verifyinstall";
-                if (RunExternalCommand(defaultVerificationCommandPath, executableArguments, installationPath, InstallCommand.TIMEOUT, ref exitCode))
+                if (File.Exists(defaultVerificationCommandPath))
                 {
-                    retVal = (exitCode == 0);
-                    failureCode = exitCode;
-                    logger.Info("InstallCommand::VerifyInstallation - Verified with code =" + failureCode);
+                    failureCode = -2;
+                    int exitCode = 0;
+                    string executableArguments = "verifyinstall";
+                    if (RunExternalCommand(defaultVerificationCommandPath, executableArguments, installationPath, InstallCommand.TIMEOUT, ref exitCode))
+                    {
+                        retVal = (exitCode == 0);
+                        failureCode = exitCode;
+                        logger.Info("InstallCommand::VerifyInstallation - Verified with code =" + failureCode);
+                    }
+                    else
+                    {
+                        logger.Error("InstallCommand::VerifyInstallation - run external cmd failed, exit code=" + failureCode);
+                    }
                 }
                 else
                 {
-                    logger.Error("InstallCommand::VerifyInstallation - run external cmd failed, exit code=" + failureCode);
+                    logger.Error("InstallCommand::VerifyInstallation - Command file not found " + VERIFY_INSTALLER_COMMAND_NAME + ".");
                 }
             }
-            else
+            catch (Exception ex)
             {
-                logger.Error("InstallCommand::VerifyInstallation - Command file not found " + VERIFY_INSTALLER_COMMAND_NAME + ".");
+                logger.Error("InstallCommand::VerifyInstallation::Exception Details: " + ex.Message);
             }
             
             return retVal;
@@ -909,13 +916,15 @@ namespace Zenleren.BraraRio.Installer.Library.Commands
                 pi.WorkingDirectory = workingDir;
             }
             pi.WindowStyle = ProcessWindowStyle.Hidden;
-            Process process = Process.Start(pi);
-            bool responseReceived = process.WaitForExit(timeout);
-            if (responseReceived)
+            using (Process process = Process.Start(pi))
             {
-                exitCode = process.ExitCode;
+                bool responseReceived = process.WaitForExit(timeout);
+                if (responseReceived)
+                {
+                    exitCode = process.ExitCode;
+                }
+                return responseReceived;
             }
-            return responseReceived;
         }
 
         /// <summary>

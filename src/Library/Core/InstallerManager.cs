@@ -97,9 +97,14 @@ namespace Zenleren.BraraRio.Installer.Library.Core
 
         public void StartInstallation()
         {
+            StartInstallation(partnerCabs);
+        }
+
+        public void StartInstallation(IList<CabComponent> cabList)
+        {
             Configuration.MixPanel.PostStartedInstallation();
             Configuration.MixPanel.WritePreInstallInRegistry();
-            Run(new InstallCommand(Configuration, partnerCabs), WorkFlowStep.Install);
+            Run(new InstallCommand(Configuration, cabList), WorkFlowStep.Install);
         }
 
         public void CancelOperation()

@@ -240,9 +240,9 @@ namespace Zenleren.BraraRio.Installer.Library.MixPanel
                 
                 string json_s = Serialize(mixPanelInfo);
                 logger.Debug("MixPanel PostTelemetry json:" + json_s);
-                // The JSON travels base64-encoded in the query string. Encoding.ASCII turns any
-                // non-ASCII character into '?' before encoding.
-                string base64 = Convert.ToBase64String(Encoding.ASCII.GetBytes(json_s));
+                // The JSON travels base64-encoded, then escaped, in the query string. Encoding.ASCII
+                // turns any non-ASCII character into '?' before encoding.
+                string base64 = Uri.EscapeDataString(Convert.ToBase64String(Encoding.ASCII.GetBytes(json_s)));
                 NotSignedCloudGet(mixPanel_url + base64);
             }
             catch (Exception ex)

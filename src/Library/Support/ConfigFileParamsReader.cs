@@ -122,15 +122,15 @@ namespace Zenleren.BraraRio.Installer.Library.Support
 			RegistryHelper registryHelper = RegistryHelper.GetInstance();
 			var subKey = @"SOFTWARE\ZenleRen\BraraRio";
 			//To set the No App Mode flag based on config value to affiliate service
-			var val = parameters.Get("_inst_flag_no_app");
+			var val = configFile.GetValue("HnC", "_inst_flag_no_app");
 			registryHelper.CreateRegKey(subKey, false);
 			// An absent flag or "0" stores 0, and any other text stores 1. The key is rewritten on
 			// every read, so an older setting never carries over.
-			registryHelper.SetRegValue(subKey, "NoAppMode", val != null && val != "0" ? 1 : 0, RegistryValueKind.DWord, false);
+			registryHelper.SetRegValue(subKey, "NoAppMode", val != String.Empty && val != "0" ? 1 : 0, RegistryValueKind.DWord, false);
 
 			//to redirect browser post install
-			var val2 = parameters.Get("_inst_flag_redirect_browser");
-			// The value is stored as given, and it may be null when the flag is absent.
+			var val2 = configFile.GetValue("HnC", "_inst_flag_redirect_browser");
+			// The value is stored as given, and it is empty when the flag is absent.
 			registryHelper.SetRegValue(subKey, "RedirectBrowser", val2, RegistryValueKind.String, false);
 
 			return parameters;
